@@ -92,8 +92,8 @@ namespace U2000.calibrate
 				{
 					continue;
 				}
-				List[i].pkrts.Add(peak.pkv.X);
-				List[i].level.AddRec(Path.GetFileName(u20.fullname), u20.detector_unit, peak.area, peak.height);
+				List[i].pkRTs.Add(peak.pkv.X);
+				List[i].levels.AddRec(Path.GetFileName(u20.fullname), u20.detector_unit, peak.area, peak.height);
 			}
 			return true;
 		}
