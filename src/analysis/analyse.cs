@@ -76,7 +76,7 @@ namespace U2000.analysis
 
 			jpeaks.Clear();
 			float thr = 3 * window.Noise;
-			// 静点: 前后 filter 点内平滑信号的起伏不超过 3 倍噪音; 非静点连成段
+			// 静点: 前后 filter 点内平滑信号的起伏不超过噪音; 非静点连成段, 段的首尾为静点
 			List<int[]> runs = new List<int[]>();
 			int run = -1;
 			for(int i=0; i<n; i++)
