@@ -80,10 +80,10 @@ namespace U2000.Tests
 			}
 		}
 
-		// 不经加密锁: 从 Cmpd.Init 开始
-		static CurveFunc fit(CurveFit f, OriStyle o, float[] xs, float[] ys, bool enough = true)
+		// 不经加密锁: 从 Cmpd.Init 开始; c 缺省为新组分
+		internal static CurveFunc fit(CurveFit f, OriStyle o, float[] xs, float[] ys, bool enough = true, Cmpd c = null)
 		{
-			var c = new Cmpd(new Cmpds());
+			c = c ?? new Cmpd(new Cmpds());
 			c.func.fit = f;
 			c.func.ori = o;
 			for(int i=0; i<xs.Length; i++)

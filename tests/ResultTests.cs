@@ -14,20 +14,6 @@ namespace U2000.Tests
 {
 	public class ResultTests
 	{
-		// 线性曲线过 (response, amount) 各点; 曲线拟合在加密锁检查之后, 直接调用
-		static void fit(Cmpd c, params float[] ra)
-		{
-			for(int i=0; i<ra.Length; i+=2)
-			{
-				c.levels.AddRec("s", "mAu", ra[i], 0);
-				c.levels[i/2].Amount = ra[i+1];
-			}
-			c.func.fit = CurveFit.Linear;
-			c.Init(RespStyle.Area, AmtStyle.Origin);
-			Assert.True(c.Fill_FuncPts());
-			c.func.Calcu_coefs();
-		}
-
 		static ChromatogramData sample(params float[] rts)
 		{
 			var cd = Trace.Sample();
@@ -65,8 +51,9 @@ namespace U2000.Tests
 			var cd = sample(2, 4, 9);
 			var ps = cd.analyse.mpeaks;
 			var c = cd.cmpds.List;
-			fit(c[1], ps[1].area, 1, 2 * ps[1].area, 2);
-			fit(c[0], 1, 3, 2, 6);
+			// 曲线拟合在加密锁检查之后, 直接调用
+			CalibrateTests.fit(CurveFit.Linear, OriStyle.Ignore, new[] {ps[1].area, 2 * ps[1].area}, new[] {1f, 2}, true, c[1]);
+			CalibrateTests.fit(CurveFit.Linear, OriStyle.Ignore, new[] {1f, 2}, new[] {3f, 6}, true, c[0]);
 			c[0].istd = c[1];
 			cd.calcu.UncalFactor = 2;
 			cd.PrepareRltPeaks();
