@@ -131,7 +131,7 @@ namespace U2000.data
         {
             nc_type = NC_Type.NC_CHAR;
             if (string.IsNullOrEmpty(str)) str = "\0"; else
-                if (!str.EndsWith("\0")) str += "\0";
+                if (!str.EndsWith("\0", StringComparison.Ordinal)) str += "\0";
             bytes = GlobalState.Bytes(str);
         }
 
