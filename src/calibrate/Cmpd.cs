@@ -321,7 +321,7 @@ namespace U2000.calibrate
 				int p = j;
 				for(int r=j+1; r<u; r++)
 					if(Math.Abs(a[r, j]) > Math.Abs(a[p, j]))
-					p = r;
+						p = r;
 				for(int k=0; k<=u; k++)
 				{
 					double t = a[j, k]; a[j, k] = a[p, k]; a[p, k] = t;
