@@ -11,7 +11,7 @@ using U2000.calibrate;
 
 namespace U2000.analysis
 {
-	public class peak : IDisposable
+	public class peak
 	{
 		public analyse owner;
 		public bool Positive = true;
@@ -34,9 +34,6 @@ namespace U2000.analysis
 		{
 			get { return cmpd != null && cmpd.owner.List.Exists(c => c.istd == cmpd); }
 		}
-
-		public void Dispose()
-		{}
 
 		internal peak copy()
 		{

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 
 namespace U2000.calibrate
 {
-	public class Cmpd : IComparable<Cmpd>, IDisposable
+	public class Cmpd : IComparable<Cmpd>
 	{
 		public Cmpds owner;
 		public string name = "";
@@ -50,9 +50,6 @@ namespace U2000.calibrate
 		{
 			return PeakRT.CompareTo(cmpd.PeakRT);
 		}
-
-		public void Dispose()
-		{}
 
 		// 响应值, 与 ChromatogramData.Calculate 的 UncalStyle 相同
 		internal static float resp(RespStyle style, float area, float height)
@@ -221,7 +218,7 @@ namespace U2000.calibrate
 		}
 	}
 
-	public class Level : IDisposable
+	public class Level
 	{
 		public string file = "";
 		public string unit = "";
@@ -230,9 +227,6 @@ namespace U2000.calibrate
 		public float Amount;	// 用户输入的含量
 		public float Response;
 		public FuncPt FuncPt = new FuncPt();
-
-		public void Dispose()
-		{}
 	}
 
 	public class Levels : List<Level>

@@ -136,21 +136,23 @@ namespace U2000.calibrate
 			// Each level is divided by the same-index level of the internal standard: response 500
 			// over 250 gives 2. Levels without a valid partner are zeroed.
 			for(int i=0; i<List.Count; i++)
-			using(var cmpd = List[i].istd)
-			if(cmpd != null)
 			{
+				var cmpd = List[i].istd;
+				if(cmpd != null)
 				for(int j=0; j<List[i].levels.Count; j++)
-				using(var level = List[i].levels[j])
-				if(j < cmpd.levels.Count && cmpd.levels[j].FuncPt.IsValid)
 				{
-					var istdLevel = cmpd.levels[j];
-					level.FuncPt.responseF /= istdLevel.Response;
-					level.FuncPt.amountF /= istdLevel.Amount;
-				}
-				else
-				{
-					level.FuncPt.responseF = 0;
-					level.FuncPt.amountF = 0;
+					var level = List[i].levels[j];
+					if(j < cmpd.levels.Count && cmpd.levels[j].FuncPt.IsValid)
+					{
+						var istdLevel = cmpd.levels[j];
+						level.FuncPt.responseF /= istdLevel.Response;
+						level.FuncPt.amountF /= istdLevel.Amount;
+					}
+					else
+					{
+						level.FuncPt.responseF = 0;
+						level.FuncPt.amountF = 0;
+					}
 				}
 			}
 

@@ -112,14 +112,12 @@ namespace U2000.data
 
 			for(int i=0; i<analyse.mpeaks.Count; i++)
 			{
-				using(U2000.analysis.peak peak = analyse.mpeaks[i])
+				U2000.analysis.peak peak = analyse.mpeaks[i];
+				float v = Math.Abs(retain_time - peak.pkv.X);
+				if(v < min)
 				{
-					float v = Math.Abs(retain_time - peak.pkv.X);
-					if(v < min)
-					{
-						min = v;
-						ret = peak;
-					}
+					min = v;
+					ret = peak;
 				}
 			}
 			return ret;
@@ -255,19 +253,23 @@ namespace U2000.data
 		public virtual void PrepareRltPeaks ()	// 准备计算 hide_internal 的结果
 		{
 			for(int i=0; i<analyse.mpeaks.Count; i++)
-			using(var peak = analyse.mpeaks[i])
+			{
+				var peak = analyse.mpeaks[i];
 				peak.cmpd = cmpds.FindCompound(peak.pkv.X);
+			}
 
 			RltPeaks.Clear();
 			if(calcu.ResultStyle != 2)
 			for(int i=0; i<analyse.mpeaks.Count; i++)
-			using(var peak = analyse.mpeaks[i])
+			{
+				var peak = analyse.mpeaks[i];
 				if(calcu.HideInternal && peak.IsOtherISTD)
 					continue;
 				else if(calcu.ResultStyle == 0)
 					RltPeaks.Add(peak);
 				else if(peak.cmpd != null)
 					RltPeaks.Add(peak);
+			}
 
 			if(calcu.ResultStyle == 2)
 			{
@@ -296,9 +298,8 @@ namespace U2000.data
 		public virtual void Calculate ()	// 计算
 		{
 			for(int i=0; i<analyse.mpeaks.Count; i++)
-#pragma warning disable CS0420
-			using(var peak = analyse.mpeaks[i])
 			{
+				var peak = analyse.mpeaks[i];
 				if(peak.cmpd != null)
 					peak.CalcuAmount(cmpds.RespStyle, cmpds.AmtStyle);
 				else
@@ -334,7 +335,6 @@ namespace U2000.data
 				peak.Width1 = calcu.Width1;
 				peak.WidthAndPerform(calcu.EfficiencyStyle, calcu.ResolutionStyle, calcu.UnretainT, calcu.ColumnL);
 			}
-#pragma warning restore CS0420
 		}
 
 		/// <summary>
@@ -353,36 +353,34 @@ namespace U2000.data
 			float areaSum = 0;
 			float amountSum = 0;
 			for(int i=0; i<RltPeaks.Count; i++)
-			using(var peak = RltPeaks[i])
-			if(peak.Positive || with_neg && !peak.Positive)
 			{
-				heightSum += Math.Abs(peak.height);
-				areaSum += Math.Abs(peak.area);
-				float amt = Math.Abs(peak.amount);
-				if(!float.IsNaN(amt))
-					amountSum += amt;
+				var peak = RltPeaks[i];
+				if(peak.Positive || with_neg && !peak.Positive)
+				{
+					heightSum += Math.Abs(peak.height);
+					areaSum += Math.Abs(peak.area);
+					float amt = Math.Abs(peak.amount);
+					if(!float.IsNaN(amt))
+						amountSum += amt;
+				}
 			}
 
-#pragma warning disable CS0420
 			// Areas 30 and 70 give 30% and 70%, and uncounted peaks get NaN. amountPer divides the
 			// signed amount by the absolute sum.
 			for(int i=0; i<RltPeaks.Count; i++)
 			{
-				using(var peak = RltPeaks[i])
+				var peak = RltPeaks[i];
+				if(peak.Positive || with_neg && !peak.Positive)
 				{
-					if(peak.Positive || with_neg && !peak.Positive)
-					{
-						peak.heightPer = Math.Abs(peak.height) * 100.0f / heightSum;
-						peak.areaPer = Math.Abs(peak.area) * 100.0f / areaSum;
-						peak.amountPer = peak.amount * 100.0f / amountSum;
-					}
-					else
-					{
-						peak.amountPer = peak.areaPer = peak.heightPer = float.NaN;
-					}
+					peak.heightPer = Math.Abs(peak.height) * 100.0f / heightSum;
+					peak.areaPer = Math.Abs(peak.area) * 100.0f / areaSum;
+					peak.amountPer = peak.amount * 100.0f / amountSum;
+				}
+				else
+				{
+					peak.amountPer = peak.areaPer = peak.heightPer = float.NaN;
 				}
 			}
-#pragma warning restore CS0420
 
 			for(int i=0; i<analyse.groups.Count; i++)
 				analyse.groups[i].Calculate(RltPeaks.ToArray());
