@@ -105,14 +105,14 @@ namespace U2000.data
 		/// Linear scan by absolute distance to pkv.X. Strict less-than keeps the earlier peak on a
 		/// tie, and the result is null when there are no peaks.
 		/// </summary>
-		public U2000.analysis.peak FindNearest(float retain_time)	// 寻找时间最近的峰
+		public peak FindNearest(float retain_time)	// 寻找时间最近的峰
 		{
 			float min = float.MaxValue;
-			U2000.analysis.peak ret = null;
+			peak ret = null;
 
 			for(int i=0; i<analyse.mpeaks.Count; i++)
 			{
-				U2000.analysis.peak peak = analyse.mpeaks[i];
+				var peak = analyse.mpeaks[i];
 				float v = Math.Abs(retain_time - peak.pkv.X);
 				if(v < min)
 				{
@@ -136,7 +136,7 @@ namespace U2000.data
 			{
 				analyse.mpeaks_from_jpeaks();
 
-				List<U2000.analysis.ManuCommand> mcs = analyse.Integral.mcs;
+				List<ManuCommand> mcs = analyse.Integral.mcs;
 				if(mcs.Count == 0)
 					return;
 
@@ -187,12 +187,12 @@ namespace U2000.data
 					i = 0;
 					while(i < analyse.mpeaks.Count)
 					{
-						U2000.analysis.peak peak = analyse.mpeaks[i];
+						var peak = analyse.mpeaks[i];
 						string groupName = "";
 						int j = 0;
 						while(j < analyse.groups.Count)
 						{
-							U2000.analysis.Group group = analyse.groups[j];
+							var group = analyse.groups[j];
 							if(group.peaks.IndexOf(peak) >= 0)
 								groupName += group.name + ",";
 							++j;
@@ -225,7 +225,7 @@ namespace U2000.data
 
 				string ret = UiTexts.Messages.Noise + ": ";
 				Noise = w.Noise;
-				ret += U2000.analysis.analyse.sigvalue(Noise, detector_unit);
+				ret += analyse.sigvalue(Noise, detector_unit);
 
 				ret += ",  " + UiTexts.Messages.Drift + ": ";
 				if(w.BaseDot == null)
@@ -234,7 +234,7 @@ namespace U2000.data
 				// The value change over the point span is scaled through analyse.Freq60 and 60 so
 				// the drift reads per hour, matching the "/hr" suffix.
 				Drift /= (w.BaseDot.n - w.BaseDot0.n) / analyse.Freq60 / 60f;	// mAu/hr
-				ret += U2000.analysis.analyse.sigvalue(Drift, detector_unit) + "/hr";
+				ret += analyse.sigvalue(Drift, detector_unit) + "/hr";
 				return ret;
 			}
 			catch
@@ -244,7 +244,7 @@ namespace U2000.data
 		}
 
 		// 计算
-		public List<U2000.analysis.peak> RltPeaks = new List<U2000.analysis.peak>();	// 计算 hide_internal 生成的峰
+		public List<peak> RltPeaks = new List<peak>();	// 计算 hide_internal 生成的峰
 		/// <summary>
 		/// Style 0 lists every peak, style 2 lists one row per compound (adding a new peak at the
 		/// compound's retention time when none matches), and other styles list identified peaks
