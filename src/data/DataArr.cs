@@ -260,10 +260,10 @@ namespace U2000.data
             }
             else
             {
-                bool firist = true;
+                bool first = true;
                 for (int i = 0; i < ElemsNum; i++)
                 {
-                    if (firist) { sep = ""; firist = false; } else sep = " ";
+                    if (first) { sep = ""; first = false; } else sep = " ";
                     switch (nc_type)
                     {
                         case NC_Type.NC_BYTE: ret += sep + bytes[i]; break;
