@@ -128,11 +128,6 @@ namespace U2000.calibrate
 			for(int i=0; i<List.Count; i++)
 				List[i].Init(RespStyle, AmtStyle);
 
-			for(int i=0; i<List.Count; i++)
-			{
-				int istdNo = List[i].IstdNo;
-			}
-
 			// Each level is divided by the same-index level of the internal standard: response 500
 			// over 250 gives 2. Levels without a valid partner are zeroed.
 			for(int i=0; i<List.Count; i++)
