@@ -1,7 +1,6 @@
 /*
  * Delegate shapes for reading from and writing to binary streams.
  */
-using U2000.data;
 
 namespace U2000
 {
